@@ -171,7 +171,7 @@ namespace DWGDimensionBlockRelation
                                         }
                                     }
                                 }
-                                if (Id.ObjectClass.DxfName == "DIMENSION" || Id.ObjectClass.DxfName == "HATCH" || Id.ObjectClass.DxfName == "TABLE")
+                                if (Id.ObjectClass.DxfName == "DIMENSION" || Id.ObjectClass.DxfName == "HATCH" || Id.ObjectClass.DxfName == "ACAD_TABLE")
                                 {
                                     using (Entity pEntity = Id.GetObject(OpenMode.ForRead) as Entity)
                                     {
