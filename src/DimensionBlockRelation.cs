@@ -393,8 +393,8 @@ namespace DWGDimensionBlockRelation
                         }
                     }
 
-                    // If the scan throws, this trim is skipped. The strings then keep their
-                    // leading '|' and hold only part of the data.
+                    // If the scan throws, this trim is skipped and the exception goes on to the
+                    // caller, as the partial strings are not to be used.
                     DimRelations = DimRelations.TrimStart('|');
                     Hatchhandles = Hatchhandles.TrimStart('|');
                     ClipBlockRefHandles = ClipBlockRefHandles.TrimStart('|');
@@ -404,7 +404,7 @@ namespace DWGDimensionBlockRelation
             {
 
                 Console.WriteLine("  异常 : {0}", ex);
-                return;
+                throw;
 
             }
         }
@@ -582,7 +582,7 @@ namespace DWGDimensionBlockRelation
         ///</summary>
         private bool IsEqualDouble(double double1, double double2)
         {
-            double curValue = 1;
+            double curValue = 0.00001;
             if (Math.Abs(double1 - double2) > curValue)
             {
                 return false;

@@ -82,6 +82,8 @@ namespace DWGDimensionBlockRelation.Tests
         {
             double[] data = Relation.GetHatchData("1C1", 0);
             Near(new double[] { 28, 0, 30, 0, 0, 30, -2, 30, 0, 0 }, data[5..]);
+            // Edges shorter than one unit are not duplicates of each other.
+            Near(new double[] { 40, -1, 40.5, -1, 0, 40.5, -1, 40.5, -0.5, 0, 40.5, -0.5, 40, -1, 0 }, Relation.GetHatchData("1C1", 2));
         }
 
         [Fact]
