@@ -127,10 +127,10 @@ namespace DWGDimensionBlockRelation
                                                                 {
                                                                     using (SpatialFilter spatialFilter = new SpatialFilter())
                                                                     {
-                                                                        string spatialFilterHandle = BlkRef.Handle.ToString();
+                                                                        string blockRefHandle = BlkRef.Handle.ToString();
                                                                         // The handle list starts with a leading '|'. It is
                                                                         // trimmed only after all blocks have been read.
-                                                                        ClipBlockRefHandles = ClipBlockRefHandles+ "|" + spatialFilterHandle;
+                                                                        ClipBlockRefHandles = ClipBlockRefHandles+ "|" + blockRefHandle;
                                                                         spatialFilter.CopyFrom(spatialFltrObj);
 
 
@@ -159,7 +159,7 @@ namespace DWGDimensionBlockRelation
                                                                         // Hashtable.Add throws on a duplicate handle, and
                                                                         // that exception would end the whole scan through
                                                                         // the outer catch.
-                                                                        ClipPoints.Add(spatialFilterHandle, aData);
+                                                                        ClipPoints.Add(blockRefHandle, aData);
                                                                     
                                                                     }
                                                                 }
@@ -218,22 +218,22 @@ namespace DWGDimensionBlockRelation
                                         //取出图案填充边界对象的边界数据
                                         if (pEntity is Hatch)
                                         {
-                                            Hatch hatchloop = pEntity as Hatch;
+                                            Hatch pHatch = pEntity as Hatch;
 
-                                            string hatchHandle = hatchloop.Handle.ToString();
+                                            string hatchHandle = pHatch.Handle.ToString();
 
                                             //一个Hatch中可能有多个Loop的数据，所以每个Hatch取出的数据成员为List<double[]>
                                             List<double[]> HatchLoopAllData = new List<double[]>();
 
-                                            int lcc = hatchloop.NumberOfLoops;
-                                            int[] aHatchHoleInfo = new int[lcc];
-                                            for (int i = 0; i < lcc; i++)
+                                            int loopCount = pHatch.NumberOfLoops;
+                                            int[] aHatchHoleInfo = new int[loopCount];
+                                            for (int i = 0; i < loopCount; i++)
                                             {
                                                 List<Edge> HatchEdgeData = new List<Edge>();
 
-                                                if ((hatchloop.LoopTypeAt(i) & HatchLoopTypes.Polyline) != 0)
+                                                if ((pHatch.LoopTypeAt(i) & HatchLoopTypes.Polyline) != 0)
                                                 {
-                                                    HatchLoop pHatchLoop = hatchloop.GetLoopAt(i);
+                                                    HatchLoop pHatchLoop = pHatch.GetLoopAt(i);
                                                     int vertices = pHatchLoop.Polyline.Count;
 
                                                     for (int j = 0; j < pHatchLoop.Polyline.Count; j++)
@@ -269,7 +269,7 @@ namespace DWGDimensionBlockRelation
                                                         pEdge.SweepAngle = SA;
                                                         pEdge.Closed = false;
 
-                                                        if (!Isequal(SA, 0))
+                                                        if (!IsEqual(SA, 0))
                                                         {
                                                             // X2 and Y2 are reused as outputs here, so they hold
                                                             // the centre after this call. EndPoint was already
@@ -291,11 +291,11 @@ namespace DWGDimensionBlockRelation
                                                     // there were none.
                                                     try
                                                     {
-                                                        Curve2dCollection EdgeColl = hatchloop.GetLoopAt(i).Curves;
+                                                        Curve2dCollection EdgeColl = pHatch.GetLoopAt(i).Curves;
 
                                                         for (int j = 0; j < EdgeColl.Count; j++)
                                                         {
-                                                            Edge hatchEdge = GetedgeInfo(EdgeColl[j]);
+                                                            Edge hatchEdge = GetEdgeInfo(EdgeColl[j]);
                                                             HatchEdgeData.Add(hatchEdge);
                                                         }
                                                     }
@@ -333,16 +333,16 @@ namespace DWGDimensionBlockRelation
                                                 }
 
                                                 //###记录相关数据
-                                                int edcc = HatchEdgeData.Count;
-                                                if (edcc > 0)
+                                                int edgeCount = HatchEdgeData.Count;
+                                                if (edgeCount > 0)
                                                 {
                                                     // Each edge takes five doubles. A straight edge
                                                     // stores start X, start Y, end X, end Y and 0. An
                                                     // arc stores start X, start Y, centre X, centre Y
                                                     // and sweep in degrees. The trailing zero is how the
                                                     // host tells the two apart.
-                                                    double[] aData = new double[edcc * 5];
-                                                    for (int j = 0; j < edcc; j++)
+                                                    double[] aData = new double[edgeCount * 5];
+                                                    for (int j = 0; j < edgeCount; j++)
                                                     {
                                                         Edge aEdge = HatchEdgeData[j];
                                                         int istart = j * 5;
@@ -370,7 +370,7 @@ namespace DWGDimensionBlockRelation
                                                     // whose edges all drop out leaves no gap. Slots past
                                                     // the kept count stay zero, but callers only see
                                                     // GetHatchDataCnt entries.
-                                                    aHatchHoleInfo[HatchLoopAllData.Count - 1] = (int)hatchloop.GetLoopAt(i).LoopType;
+                                                    aHatchHoleInfo[HatchLoopAllData.Count - 1] = (int)pHatch.GetLoopAt(i).LoopType;
                                                 }
                                             }
 
@@ -582,8 +582,8 @@ namespace DWGDimensionBlockRelation
         ///</summary>
         private bool IsEqualDouble(double double1, double double2)
         {
-            double curValue = 0.00001;
-            if (Math.Abs(double1 - double2) > curValue)
+            double tolerance = 0.00001;
+            if (Math.Abs(double1 - double2) > tolerance)
             {
                 return false;
             }
@@ -594,7 +594,7 @@ namespace DWGDimensionBlockRelation
         }
 
         //20140914_Z_1.根据BoundaryEdge获取对应的相关数据
-        private Edge GetedgeInfo(Curve2d pEdge)
+        private Edge GetEdgeInfo(Curve2d pEdge)
         {
             Edge pDBEdge = new Edge();
 
@@ -622,12 +622,12 @@ namespace DWGDimensionBlockRelation
 
             if (pEdge.GetType().Name == "NurbCurve2d")
             {
-                NurbCurve2d acm = (NurbCurve2d)pEdge;
+                NurbCurve2d nurbEdge = (NurbCurve2d)pEdge;
                 // For a spline edge only the first control point is kept, as both start and end.
                 // Closed is left false.
-                Point2d abc = acm.DefinitionData.ControlPoints[0];//必须初始化
-                pDBEdge.StartPoint = new Point2d(abc.X, abc.Y);
-                pDBEdge.EndPoint = new Point2d(abc.X, abc.Y);
+                Point2d firstControlPoint = nurbEdge.DefinitionData.ControlPoints[0];//必须初始化
+                pDBEdge.StartPoint = new Point2d(firstControlPoint.X, firstControlPoint.Y);
+                pDBEdge.EndPoint = new Point2d(firstControlPoint.X, firstControlPoint.Y);
             }
             else
             {
@@ -642,7 +642,7 @@ namespace DWGDimensionBlockRelation
         }
 
         //取半径
-        private double GeRadius(double AX, double AY, double BX, double BY, double Angle)
+        private double GetRadius(double AX, double AY, double BX, double BY, double Angle)
         {
 
             double XX = (AX + BX) / 2;
@@ -698,11 +698,11 @@ namespace DWGDimensionBlockRelation
         }
 
         //根据返回的Bool类型判断当两个近似时是否相等
-        private bool Isequal(double A, double B)
+        private bool IsEqual(double A, double B)
         {
-            double menda = 0.00001;
+            double tolerance = 0.00001;
             Boolean r = false;
-            if (Math.Abs(A - B) < menda)
+            if (Math.Abs(A - B) < tolerance)
             { r = true; }
             return r;
         }
