@@ -76,7 +76,6 @@ namespace DWGDimensionBlockRelation
             Hatchhandles = "";
             ClipBlockRefHandles = "";
             
-            double tmpPointX, tmpPointY;
 
             // Locked layers are unlocked on this in-memory copy before any entities are read. The
             // drawing is never saved, so the file on disk keeps its lock state.
@@ -507,8 +506,7 @@ namespace DWGDimensionBlockRelation
         public int GetHatchLoopType(string HatchHandle, int Index)
         {
             int[] aHole = (int[])HatchHoleInfos[HatchHandle];
-            int value = aHole[Index];
-            return value;
+            return aHole[Index];
         }
 
         /// <summary>
@@ -529,8 +527,7 @@ namespace DWGDimensionBlockRelation
         {
             // This returns null for a handle that is not in GetHasClipBlockRefHandles. Points are
             // stored as flat X,Y pairs.
-            double[] aData = (double[])ClipPoints[BlockRefHandle];
-            return aData;
+            return (double[])ClipPoints[BlockRefHandle];
         }
 
 
@@ -645,25 +642,22 @@ namespace DWGDimensionBlockRelation
         private double GetRadius(double AX, double AY, double BX, double BY, double Angle)
         {
 
-            double XX = (AX + BX) / 2;
-            double YY = (AY + BY) / 2;
+            double MidX = (AX + BX) / 2;
+            double MidY = (AY + BY) / 2;
             //求圆点
-            Double cBC = Math.Sqrt((BX - AX) * (BX - AX) + (BY - AY) * (BY - AY));
-            Double dDC = Math.Sqrt((BY - AY) * (BY - AY) + (BX - AX) * (BX - AX));
+            Double Chord = Math.Sqrt((BX - AX) * (BX - AX) + (BY - AY) * (BY - AY));
 
-            Double YCos = (AY - BY) / dDC;
-            Double XCos = (BX - AX) / dDC;
+            Double YCos = (AY - BY) / Chord;
+            Double XCos = (BX - AX) / Chord;
 
-            Double cooY = 0, cooX = 0, cooH;
+            Double CenterX, CenterY, Offset;
             // This is the same midpoint offset as in GetCircleCenter. The radius is then the
             // distance from A to that centre.
-            cooH = cBC / 2 / Math.Tan((Angle / 2) * (Math.PI / 180));
-            cooX = cooH * YCos + XX;
-            cooY = cooH * XCos + YY;
+            Offset = Chord / 2 / Math.Tan((Angle / 2) * (Math.PI / 180));
+            CenterX = Offset * YCos + MidX;
+            CenterY = Offset * XCos + MidY;
 
-            double R = Math.Sqrt((AX - cooX) * (AX - cooX) + (AY - cooY) * (AY - cooY));
-
-            return R;
+            return Math.Sqrt((AX - CenterX) * (AX - CenterX) + (AY - CenterY) * (AY - CenterY));
         }
 
         //取圆心中点，用于绘制Hatch中的圆弧
@@ -672,23 +666,18 @@ namespace DWGDimensionBlockRelation
             // The centre lies on the perpendicular bisector of the chord AB, at a distance of
             // (chord/2)/tan(sweep/2) from the chord midpoint. Example: A(0,0), B(2,0) with a 180
             // degree sweep gives 1/tan(90°), which is about 0, so the centre is (1,0). A
-            // zero-length chord makes dDC zero and the result NaN.
-            double XX = (AX + BX) / 2;
-            double YY = (AY + BY) / 2;
+            // zero-length chord makes Chord zero and the result NaN.
+            double MidX = (AX + BX) / 2;
+            double MidY = (AY + BY) / 2;
             //求圆点
-            Double cBC = Math.Sqrt((BX - AX) * (BX - AX) + (BY - AY) * (BY - AY));
-            Double dDC = Math.Sqrt((BY - AY) * (BY - AY) + (BX - AX) * (BX - AX));
+            Double Chord = Math.Sqrt((BX - AX) * (BX - AX) + (BY - AY) * (BY - AY));
 
-            Double YCos = (AY - BY) / dDC;
-            Double XCos = (BX - AX) / dDC;
+            Double YCos = (AY - BY) / Chord;
+            Double XCos = (BX - AX) / Chord;
 
-            Double cooY = 0, cooX = 0, cooH;
-            cooH = cBC / 2 / Math.Tan((Angle / 2) * (Math.PI / 180));
-            cooX = cooH * YCos + XX;
-            cooY = cooH * XCos + YY;
-
-            CenterX = cooX;
-            centerY = cooY;
+            Double Offset = Chord / 2 / Math.Tan((Angle / 2) * (Math.PI / 180));
+            CenterX = Offset * YCos + MidX;
+            centerY = Offset * XCos + MidY;
         }
 
         //弧度->角度
