@@ -86,7 +86,7 @@ namespace DWGDimensionBlockRelation
                     if (!itemId.IsErased)
                     {
                         using (LayerTableRecord pRecord = itemId.GetObject(OpenMode.ForWrite) as LayerTableRecord)
-                        {    //1.2 图层锁定默认是开启的，需关闭锁定
+                        {    //图层锁定默认是开启的，需关闭锁定
                             if (pRecord.IsLocked)
                             {
                                 pRecord.IsLocked = false;
@@ -303,7 +303,7 @@ namespace DWGDimensionBlockRelation
                                                     }
                                                 }
 
-                                                //20140918_Z1.由于DWG设计了半边结构，对于严格相邻的顶边会有两个，所以需要删除重复（切记只能删去一个）
+                                                //由于DWG设计了半边结构，对于严格相邻的顶边会有两个，所以需要删除重复（切记只能删去一个）
                                                 for (int j = 0; j < HatchEdgeData.Count - 1; )
                                                 {
                                                     Edge EdgeData1 = HatchEdgeData[j];
@@ -331,7 +331,7 @@ namespace DWGDimensionBlockRelation
                                                     }
                                                 }
 
-                                                //###记录相关数据
+                                                //记录相关数据
                                                 int edgeCount = HatchEdgeData.Count;
                                                 if (edgeCount > 0)
                                                 {
@@ -574,7 +574,7 @@ namespace DWGDimensionBlockRelation
             return resultIndex;
         }
 
-        ///<summary.IsEqualDouble >
+        ///<summary>
         //根据返回的Bool类型判断当两个相近时是否相等
         ///</summary>
         private bool IsEqualDouble(double double1, double double2)
@@ -590,7 +590,7 @@ namespace DWGDimensionBlockRelation
             }
         }
 
-        //20140914_Z_1.根据BoundaryEdge获取对应的相关数据
+        //根据BoundaryEdge获取对应的相关数据
         private Edge GetEdgeInfo(Curve2d pEdge)
         {
             Edge pDBEdge = new Edge();
